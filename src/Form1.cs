@@ -85,6 +85,7 @@ namespace Clutter_Cloak
             this.components = new System.ComponentModel.Container();
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(Form1));
             this.notifyIcon1 = new System.Windows.Forms.NotifyIcon(this.components);
+            this.components.Add(this.notifyIcon1); // Mono's NotifyIcon(IContainer) does not add itself, so Dispose would miss it.
             this.contextMenuStrip1 = new System.Windows.Forms.ContextMenuStrip(this.components);
             this.aboutToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.homepageHelpToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
@@ -262,6 +263,7 @@ namespace Clutter_Cloak
         {
             if (e.ClickedItem.Text == "Exit")
             {
+                this.Enabled = true; // Mono's Windows Forms does not close a disabled form.
                 this.Close();
             }
         }
