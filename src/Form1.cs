@@ -67,6 +67,7 @@ namespace Clutter_Cloak
             if (Properties.Settings.Default.TaskbarMode)
             {
                 this.TopMost = true;
+                this.ShowInTaskbar = true; // Mono recreates the window for this in Load, from bounds that miss Load's move off-screen.
             }
 
         }

@@ -251,6 +251,7 @@ public class Form1Tests : IDisposable
         Start();
         Assert.True(form.ShowInTaskbar);
         Assert.Equal("Clutter Cloak", form.Text);
+        Assert.Equal(new Point(20000, 20000), form.Location);
         Xdotool("mousemove 700 600 key ctrl+alt+b");
         Assert.True(form.currentlyCloaking);
         // Minimized, as a window manager marks it on the form's frame window.
