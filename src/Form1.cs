@@ -374,6 +374,7 @@ namespace Clutter_Cloak
                 // Draw the screenshot into our bitmap.
                 Graphics g = Graphics.FromImage(bmp);
                 g.CopyFromScreen(screenLeft, screenTop, 0, 0, new Size(screenWidth, screenHeight));
+                g.Dispose();
 
                 // Lock the bitmap's bits.  
                 System.Drawing.Imaging.BitmapData bmpData =
@@ -570,7 +571,7 @@ namespace Clutter_Cloak
                         }
                         else
                         {
-                            topCloak.SetBounds(2000, 2000, 100, 100);
+                            topCloak.SetBounds(20000, 20000, 100, 100);
                         }
                         if (tempRect.bottom < minRect.bottom)
                         {
@@ -578,7 +579,7 @@ namespace Clutter_Cloak
                         }
                         else
                         {
-                            bottomCloak.SetBounds(2000, 2000, 100, 100);
+                            bottomCloak.SetBounds(20000, 20000, 100, 100);
                         }
                         if (tempRect.left > minRect.left)
                         {
@@ -586,7 +587,7 @@ namespace Clutter_Cloak
                         }
                         else
                         {
-                            leftCloak.SetBounds(2000, 2000, 100, 100);
+                            leftCloak.SetBounds(20000, 20000, 100, 100);
                         }
                         if (tempRect.right < minRect.right)
                         {
@@ -594,7 +595,7 @@ namespace Clutter_Cloak
                         }
                         else
                         {
-                            rightCloak.SetBounds(2000, 2000, 100, 100);
+                            rightCloak.SetBounds(20000, 20000, 100, 100);
                         }
 
                         // A restore callback
@@ -723,7 +724,7 @@ namespace Clutter_Cloak
                             }
                             else
                             {
-                                topCloak.SetBounds(2000, 2000, 100, 100);
+                                topCloak.SetBounds(20000, 20000, 100, 100);
                             }
                             if (thisRect.bottom < minRect.bottom)
                             {
@@ -731,7 +732,7 @@ namespace Clutter_Cloak
                             }
                             else
                             {
-                                bottomCloak.SetBounds(2000, 2000, 100, 100);
+                                bottomCloak.SetBounds(20000, 20000, 100, 100);
                             }
                             if (thisRect.left > minRect.left)
                             {
@@ -739,7 +740,7 @@ namespace Clutter_Cloak
                             }
                             else
                             {
-                                leftCloak.SetBounds(2000, 2000, 100, 100);
+                                leftCloak.SetBounds(20000, 20000, 100, 100);
                             }
                             if (thisRect.right < minRect.right)
                             {
@@ -747,7 +748,7 @@ namespace Clutter_Cloak
                             }
                             else
                             {
-                                rightCloak.SetBounds(2000, 2000, 100, 100);
+                                rightCloak.SetBounds(20000, 20000, 100, 100);
                             }
 
 
@@ -866,7 +867,7 @@ namespace Clutter_Cloak
                     }
                     else
                     {
-                        topCloak.SetBounds(2000, 2000, 100, 100);
+                        topCloak.SetBounds(20000, 20000, 100, 100);
                     }
                     if (thisRect.bottom < minRect.bottom)
                     {
@@ -874,7 +875,7 @@ namespace Clutter_Cloak
                     }
                     else
                     {
-                        bottomCloak.SetBounds(2000, 2000, 100, 100);
+                        bottomCloak.SetBounds(20000, 20000, 100, 100);
                     }
                     if (thisRect.left > minRect.left)
                     {
@@ -882,7 +883,7 @@ namespace Clutter_Cloak
                     }
                     else
                     {
-                        leftCloak.SetBounds(2000, 2000, 100, 100);
+                        leftCloak.SetBounds(20000, 20000, 100, 100);
                     }
                     if (thisRect.right < minRect.right)
                     {
@@ -890,7 +891,7 @@ namespace Clutter_Cloak
                     }
                     else
                     {
-                        rightCloak.SetBounds(2000, 2000, 100, 100);
+                        rightCloak.SetBounds(20000, 20000, 100, 100);
                     }
 
                     currentlyCloaking = true;
