@@ -394,7 +394,7 @@ namespace Clutter_Cloak
 
                 unsafe
                 {
-                    int* bmpArray = (int*)(void*)ptr;
+                    int* bmpArray = (int*)ptr;
                     int curX = screenPoint.X - screenLeft;
                     int curY = screenPoint.Y - screenTop;
                     int curColor = bmpArray[screenWidth * curY + curX];
@@ -828,8 +828,7 @@ namespace Clutter_Cloak
 
         protected override void WndProc(ref Message m)
         {
-            int num = m.Msg;
-            if (num == 786)
+            if (m.Msg == 786)
             {
                 if (m.WParam == new IntPtr(100))
                 {
