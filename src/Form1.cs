@@ -366,7 +366,7 @@ namespace Clutter_Cloak
                 int screenLeft = cursorScreen.Bounds.Left;
                 int screenTop = cursorScreen.Bounds.Top;
 
-                int dFM = Properties.Settings.Default.MinBorderLength;
+                int minBorderLength = Properties.Settings.Default.MinBorderLength;
 
                 // Create a bitmap of the appropriate size to receive the screenshot.
                 Bitmap bmp = new Bitmap(screenWidth, screenHeight);
@@ -409,18 +409,18 @@ namespace Clutter_Cloak
                         targetColor = bmpArray[screenWidth * curY + curX];
                         deviation = 0;
                         curIndex = curX;
-                        while ((curIndex <= screenWidth - 3) && ((bmpArray[(screenWidth * curY) + curIndex] == bmpArray[(screenWidth * curY) + curIndex + 2]) && (deviation < dFM)))
+                        while ((curIndex <= screenWidth - 3) && ((bmpArray[(screenWidth * curY) + curIndex] == bmpArray[(screenWidth * curY) + curIndex + 2]) && (deviation < minBorderLength)))
                         {
                             deviation += 2;
                             curIndex += 2;
                         }
                         curIndex = curX;
-                        while ((curIndex >= 2) && ((bmpArray[(screenWidth * curY) + curIndex] == bmpArray[(screenWidth * curY) + curIndex - 2]) && (deviation < dFM)))
+                        while ((curIndex >= 2) && ((bmpArray[(screenWidth * curY) + curIndex] == bmpArray[(screenWidth * curY) + curIndex - 2]) && (deviation < minBorderLength)))
                         {
                             deviation += 2;
                             curIndex -= 2;
                         }
-                        if ((deviation >= dFM) && (targetColor != curColor))
+                        if ((deviation >= minBorderLength) && (targetColor != curColor))
                         {
                             boundsFound = true;
                             top = curY;
@@ -437,18 +437,18 @@ namespace Clutter_Cloak
                         targetColor = bmpArray[screenWidth * curY + curX];
                         deviation = 0;
                         curIndex = curX;
-                        while ((curIndex <= screenWidth - 3) && ((bmpArray[(screenWidth * curY) + curIndex] == bmpArray[(screenWidth * curY) + curIndex + 2]) && (deviation < dFM)))
+                        while ((curIndex <= screenWidth - 3) && ((bmpArray[(screenWidth * curY) + curIndex] == bmpArray[(screenWidth * curY) + curIndex + 2]) && (deviation < minBorderLength)))
                         {
                             deviation += 2;
                             curIndex += 2;
                         }
                         curIndex = curX;
-                        while ((curIndex >= 2) && ((bmpArray[(screenWidth * curY) + curIndex] == bmpArray[(screenWidth * curY) + curIndex - 2]) && (deviation < dFM)))
+                        while ((curIndex >= 2) && ((bmpArray[(screenWidth * curY) + curIndex] == bmpArray[(screenWidth * curY) + curIndex - 2]) && (deviation < minBorderLength)))
                         {
                             deviation += 2;
                             curIndex -= 2;
                         }
-                        if ((deviation >= dFM) && (targetColor != curColor))
+                        if ((deviation >= minBorderLength) && (targetColor != curColor))
                         {
                             boundsFound = true;
                             bottom = curY;
@@ -465,18 +465,18 @@ namespace Clutter_Cloak
                         targetColor = bmpArray[screenWidth * curY + curX];
                         deviation = 0;
                         curIndex = curY;
-                        while ((curIndex <= screenHeight - 3) && ((bmpArray[screenWidth * curIndex + curX] == bmpArray[screenWidth * (curIndex + 2) + curX]) && (deviation < dFM)))
+                        while ((curIndex <= screenHeight - 3) && ((bmpArray[screenWidth * curIndex + curX] == bmpArray[screenWidth * (curIndex + 2) + curX]) && (deviation < minBorderLength)))
                         {
                             deviation += 2;
                             curIndex += 2;
                         }
                         curIndex = curY;
-                        while ((curIndex >= 2) && ((bmpArray[screenWidth * curIndex + curX] == bmpArray[screenWidth * (curIndex - 2) + curX]) && (deviation < dFM)))
+                        while ((curIndex >= 2) && ((bmpArray[screenWidth * curIndex + curX] == bmpArray[screenWidth * (curIndex - 2) + curX]) && (deviation < minBorderLength)))
                         {
                             deviation += 2;
                             curIndex -= 2;
                         }
-                        if ((deviation >= dFM) && (targetColor != curColor))
+                        if ((deviation >= minBorderLength) && (targetColor != curColor))
                         {
                             boundsFound = true;
                             left = curX;
@@ -493,18 +493,18 @@ namespace Clutter_Cloak
                         targetColor = bmpArray[screenWidth * curY + curX];
                         deviation = 0;
                         curIndex = curY;
-                        while ((curIndex <= screenHeight - 3) && ((bmpArray[screenWidth * curIndex + curX] == bmpArray[screenWidth * (curIndex + 2) + curX]) && (deviation < dFM)))
+                        while ((curIndex <= screenHeight - 3) && ((bmpArray[screenWidth * curIndex + curX] == bmpArray[screenWidth * (curIndex + 2) + curX]) && (deviation < minBorderLength)))
                         {
                             deviation += 2;
                             curIndex += 2;
                         }
                         curIndex = curY;
-                        while ((curIndex >= 2) && ((bmpArray[screenWidth * curIndex + curX] == bmpArray[screenWidth * (curIndex - 2) + curX]) && (deviation < dFM)))
+                        while ((curIndex >= 2) && ((bmpArray[screenWidth * curIndex + curX] == bmpArray[screenWidth * (curIndex - 2) + curX]) && (deviation < minBorderLength)))
                         {
                             deviation += 2;
                             curIndex -= 2;
                         }
-                        if ((deviation >= dFM) && (targetColor != curColor))
+                        if ((deviation >= minBorderLength) && (targetColor != curColor))
                         {
                             boundsFound = true;
                             right = curX;
