@@ -186,6 +186,7 @@ public class Form1Tests : IDisposable
         // At the screen's top left corner the top and left cloaks are not needed and stay off-screen.
         target.Location = new Point(-50, -40);
         Xdotool("mousemove 10 10 key ctrl+alt+c");
+        Assert.True(form.currentlyCloaking);
         Assert.Equal(new Point(20000, 20000), Field<Form2>(form, "topCloak").Location);
         Assert.Equal(new Point(20000, 20000), Field<Form2>(form, "leftCloak").Location);
     }
